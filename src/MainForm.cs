@@ -18,7 +18,7 @@ namespace PdfMnS
         internal readonly Settings Set;
         internal readonly List<Job> Jobs = new List<Job>();
         int nextIndex;
-        bool loading;
+        bool loading, running, stop;
 
         readonly ListView list = new ListView { Dock = DockStyle.Fill, View = View.Details, FullRowSelect = true };
         readonly ComboBox modeBox, orderBox, howBox, outBox, saveBox;
@@ -75,6 +75,7 @@ namespace PdfMnS
                 Bounds = new Rectangle(set.WinX, set.WinY, set.WinW, set.WinH);
                 if (set.WinMax) WindowState = FormWindowState.Maximized;
             }
+            startBtn.Click += (s, e) => Start();
             ShowSettings();
         }
 
@@ -178,6 +179,61 @@ namespace PdfMnS
             j.Item.SubItems[2].Text = StateText[(int)j.State];
             j.Item.SubItems[2].ForeColor = StateColor[(int)j.State];
             j.Item.SubItems[3].Text = j.Note;
+        }
+
+        // 시작: 실수면 알려 주고 멈춥니다. 작업 중에 누르면(중지) 지금 파일 다음에서 멈춥니다.
+        internal void Start()
+        {
+            if (running) { stop = true; return; }
+            string refusal = Jobs.Count == 0 ? "PDF 파일을 추가하세요."
+                : Set.Mode == WorkMode.Split && Set.How == SplitHow.Range && PdfWork.ParseRange(Set.Range) == null
+                    ? "범위를 확인하세요: " + Set.Range
+                : Set.SaveOf(Set.Mode) == SaveMode.Fixed && Set.DirOf(Set.Mode) == "" ? "저장할 폴더를 고르세요."
+                : null;
+            if (refusal != null) MessageBox.Show(this, refusal, AppInfo.Name);
+            else Run(Set.Clone());
+        }
+
+        // 창의 스레드에서 한 파일씩 하고, 사이사이 창이 응답하게 합니다.
+        void Run(Settings s)
+        {
+            running = true; stop = false;
+            startBtn.Text = "중지";
+            List<Job> order = s.Mode == WorkMode.Merge && s.Order == MergeOrder.Name
+                ? Jobs.OrderBy(j => Path.GetFileName(j.Path), StringComparer.OrdinalIgnoreCase).ToList()
+                : Jobs.OrderBy(j => j.AddIndex).ToList();
+            foreach (Job j in order) { j.State = JobState.Wait; ShowJob(j); }
+            List<string> written = new List<string>();
+            int failed = 0;
+            PdfDocument merged = new PdfDocument();
+            foreach (Job j in order)
+            {
+                Application.DoEvents();
+                if (stop) { j.State = JobState.Stopped; ShowJob(j); continue; }
+                j.State = JobState.Running; j.Note = ""; ShowJob(j);
+                Application.DoEvents();
+                try
+                {
+                    if (s.Mode == WorkMode.Split) written.AddRange(PdfWork.Split(j.Path, s));
+                    else using (PdfDocument doc = PdfWork.Open(j.Path)) foreach (PdfPage page in doc.Pages) merged.AddPage(page);
+                    j.State = JobState.Done;
+                }
+                catch (Exception ex) { j.State = JobState.Failed; j.Note = ex.Message; failed++; }
+                ShowJob(j);
+            }
+            if (s.Mode == WorkMode.Merge && !stop && merged.PageCount > 0)
+                try
+                {
+                    string file = Path.Combine(PdfWork.OutDir(order[0].Path, s), Path.GetFileNameWithoutExtension(order[0].Path) + "_merge.pdf");
+                    merged.Save(file);
+                    written.Add(file);
+                }
+                catch (Exception ex) { MessageBox.Show(this, ex.Message, AppInfo.Name); }
+            running = false;
+            startBtn.Text = "시작";
+            describe.Text = "저장 " + written.Count + "개 · 실패 " + failed + "개";
+            if (s.OpenFolder && written.Count > 0)
+                try { Process.Start(Path.GetDirectoryName(written[0])); } catch { }
         }
 
         protected override void OnFormClosing(FormClosingEventArgs e)

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace PdfMnS.Tests
 {
-    public class Tests
+    public class Tests : IDisposable
     {
         readonly string dir = Path.Combine(Path.GetTempPath(), "pdfmns-test-" + Guid.NewGuid().ToString("N"));
 
@@ -20,6 +20,8 @@ namespace PdfMnS.Tests
             Directory.CreateDirectory(dir);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(dir, "data"));
         }
+
+        public void Dispose() { Directory.Delete(dir, true); }
 
         // 쪽마다 폭이 다른 PDF를 만듭니다 (순서 확인용).
         string MakePdf(string name, params int[] widths)
@@ -81,7 +83,7 @@ namespace PdfMnS.Tests
             Assert.NotEqual("", form.Jobs[2].Note);
             Assert.Equal("", form.Jobs[2].Item.SubItems[1].Text);
         }
-    
+
         [Fact]
         public void MergeThroughWindowInEachOrder()
         {

@@ -18,7 +18,7 @@ namespace PdfMnS
         /// <summary>
         /// The version check can use this address when VersionUrl gives no usable answer.
         /// </summary>
-        public const string FallbackVersionUrl = "https://tools.example/pdftojpg/version.json";
+        public const string FallbackVersionUrl = "https://tools.example/apps/pdfmns/version.json";
         public const string PageUrl = "https://tools.example/apps/pdfmns/";
         /// <summary>
         /// The help link is a section anchor on the product page.
